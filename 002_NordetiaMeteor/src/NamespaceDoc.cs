@@ -1,0 +1,5 @@
+namespace Nordetia.Meteor
+{
+    // ReSharper disable once UnusedMember.Local
+    internal class NamespaceDoc { }
+}

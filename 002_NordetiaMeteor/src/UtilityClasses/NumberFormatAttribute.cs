@@ -1,0 +1,22 @@
+using System;
+// ReSharper disable UnusedAutoPropertyAccessor.Global
+
+namespace Nordetia.Meteor.UtilityClasses
+{
+    /// <summary>
+    /// At most one format per class or enum, and derived types do not inherit it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class |
+                    AttributeTargets.Enum,
+                    AllowMultiple = false,
+                    Inherited = false)]
+    class NumberFormatAttribute : Attribute
+    {
+        public NumberFormatAttribute(NumberFormat nFormat)
+        {
+            Format = nFormat;
+        }
+
+        public NumberFormat Format { get; }
+    }
+}
