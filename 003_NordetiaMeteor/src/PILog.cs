@@ -6,18 +6,9 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Timers;
 
-using IMtr = Nordetia.Meteor.Interfaces;
-using IPC = Nordetia.Meteor.Initialization.Ipc;
-using IPCApi = Nordetia.Meteor.Initialization.Ipc.Api;
 
 using Mtr = Nordetia.Meteor;
-using MtrC = Nordetia.Meteor.Config;
-using MtrCAp = Nordetia.Meteor.Config.Application;
-using MtrCPr = Nordetia.Meteor.Config.Product;
 
-using MtrL = Nordetia.Meteor.Logging;
-using MtrTy = Nordetia.Meteor.Types;
-using Mtr4 = Nordetia.Meteor.Tools;
 
 using hModule = System.IntPtr;
 using hWindow = System.IntPtr;

@@ -20,3 +20,15 @@ namespace Nordetia.Meteor.UtilityClasses
         public NumberFormat Format { get; }
     }
 }
+
+namespace Nordetia.Meteor.UtilityClasses
+{
+    /// <summary>
+    /// How the numbers of a class or enum marked with NumberFormatAttribute are written.
+    /// </summary>
+    enum NumberFormat
+    {
+        Unsigned,
+        Hex,
+    }
+}
