@@ -32,6 +32,10 @@ namespace PixelPaintGateway.Meteor
             int[] values = { 2052404646, 0 };
             return PrinterInterfaceCLS.PiSendCommand(values);
         }
+        internal static eRET IMAGE(IMeteorImageData image, int yTop, int bpp, int plane, int xLeft)
+        {
+            return PrinterInterfaceCLS.PiSendCommand(image.GetBigImageCommand(yTop, bpp, plane, xLeft));
+        }
 
         /// <summary>
         /// Calls PiAbort directly instead of sending a command array, and returns its eRET

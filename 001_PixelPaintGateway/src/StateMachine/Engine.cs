@@ -1029,7 +1029,7 @@ namespace PixelPaintGateway.StateMachine
         internal async Task<Job> GetJsonFile()
         {
             string name = await ProgramModule.GetValueAsync();
-            string path = System.IO.Path.Combine(PixelPaintGateway.Path.IMAGES_HOME_PATH, string.Format("{0}.json", name.Trim('\"')));
+            string path = System.IO.Path.Combine(Path.IMAGES_HOME_PATH, string.Format("{0}.json", name.Trim('\"')));
 
             FsFile fileInfo;
             try
@@ -1786,7 +1786,7 @@ namespace PixelPaintGateway.StateMachine
             {
                 TContinuousPrintStatus ContinuousPrintStatus = new TContinuousPrintStatus();
 
-                Nordetia.Meteor.PrinterInterfaceCLS.PiGetContinuousPrintStatus(ref ContinuousPrintStatus);
+                Nordetia.Meteor.PrinterInterfaceCLS.PiGetContinuousPrintStatus(out ContinuousPrintStatus);
                 if (!MeteorHelper.PrinterStatus.HeadPowerEnabled)
                 {
                     this.Logger.WriteLine("Setting head power on...", true);
@@ -2110,14 +2110,14 @@ namespace PixelPaintGateway.StateMachine
             try
             {
                 TAppHeadStatus headStatus = new TAppHeadStatus();
-                Nordetia.Meteor.PrinterInterfaceCLS.PiGetHeadStatus(1, 1, ref headStatus);
+                Nordetia.Meteor.PrinterInterfaceCLS.PiGetHeadStatus(1, 1, out headStatus);
                 Logger.WriteLine("Wait for job to complete...", true);
                 while (!_cts.IsCancellationRequested &&
                        headStatus.DdramDwordsA > 0)
                 {
                     Logger.WriteLineWithSpinner("Wait for job to complete...");
                     await Task.Delay(250);
-                    Nordetia.Meteor.PrinterInterfaceCLS.PiGetHeadStatus(1, 1, ref headStatus);
+                    Nordetia.Meteor.PrinterInterfaceCLS.PiGetHeadStatus(1, 1, out headStatus);
                 }
 
                 //
