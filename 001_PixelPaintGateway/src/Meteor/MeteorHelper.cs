@@ -146,6 +146,7 @@ namespace PixelPaintGateway.Meteor
             string servicesFolderPath = null; // null is default value 
             PrinterInterfaceCLS.PiOpenPrinter();
             ret = PrinterInterfaceCLS.PiStartPrintEngine(servicesFolderPath);
+            bPrintEngineRunning = ret == 0;
             return ret == 0;
         }
         public void Disconnect()

@@ -218,6 +218,7 @@ namespace PixelPaintGateway.StateMachine
                     // Reading the property creates the MeteorHelper before any state action needs
                     // it.
                     MeteorHelper meh = MeteorHelper;
+                    meh.PccStateUpdated += MeteorHelper_PccStateUpdated;
                     // Configuration has to finish before ActivateAsync, because the Init state's
                     // activation action, which starts the whole chain, is registered inside
                     // ConfigureStateMachine.
@@ -228,6 +229,34 @@ namespace PixelPaintGateway.StateMachine
             }
             catch { }
         } 
+
+        private string _mirroredPrinterState = null;
+        private string _mirroredHeadPower = null;
+
+        /// <summary>
+        /// Mirrors each polled printer state and head power state to giPrinterState and
+        /// giHeadPowerState as the integer values of their enums, writing only changes.
+        /// </summary>
+        private async void MeteorHelper_PccStateUpdated(object sender, PccStateEventArgs e)
+        {
+            try
+            {
+                string printerState = ((int)e.PccState).ToString();
+                string headPower = ((int)e.Status.LastAppStatus.GetValueOrDefault().HeadPowerState).ToString();
+                if (PrinterState != null && printerState != _mirroredPrinterState && await PrinterState.SetValue(printerState))
+                {
+                    _mirroredPrinterState = printerState;
+                }
+                if (HeadPower != null && headPower != _mirroredHeadPower && await HeadPower.SetValue(headPower))
+                {
+                    _mirroredHeadPower = headPower;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLine(ex.Message, true);
+            }
+        }
 
         /// <summary>
         /// Registered as the Init state's activation action. Firing TriggerInitConfiguration here
@@ -479,6 +508,8 @@ namespace PixelPaintGateway.StateMachine
         /// </summary>
         internal void ExitApplication()
         {
+            // Ends the WaitForJob loop, which holds the machine until it returns.
+            _waitEventRequestImages?.Set();
             Task exitTask = Task.Run(async () =>
             {
                 await Machine.FireAsync(TriggerEvent.TriggerExit);
@@ -594,8 +625,8 @@ namespace PixelPaintGateway.StateMachine
         public Persistent InkjetError => _inkjetError;
 
         /// <summary>
-        /// Written with the last polled head power state when the controller connection reports
-        /// Disconnected.
+        /// Written with each change of the polled head power state, and with the last one when the
+        /// controller connection reports Disconnected.
         /// </summary>
         public IoSignal HeadPower
         {
@@ -604,8 +635,8 @@ namespace PixelPaintGateway.StateMachine
         }
 
         /// <summary>
-        /// Written with the last polled printer state when the controller connection reports
-        /// Disconnected.
+        /// Written with each change of the polled printer state, and with the last one when the
+        /// controller connection reports Disconnected.
         /// </summary>
         public IoSignal PrinterState
         {
@@ -801,6 +832,7 @@ namespace PixelPaintGateway.StateMachine
             //
             _headPower = await GetIOSignalAsync("giHeadPowerState");
             _pong = await GetIOSignalAsync("giPixelPaintPong");
+            _mirroredPrinterState = _mirroredHeadPower = null;
 
             //
             // Get all persistents.
@@ -1521,9 +1553,16 @@ namespace PixelPaintGateway.StateMachine
             // Connect
             processes = Process.GetProcessesByName("Monitor");
             // The process list is read again because StartMonitorApp has attempted a start by now.
-            // A Monitor process found here leads to WaitForStartUpReady, and none leads to Error.
+            // A Monitor process found here is connected to and leads to WaitForStartUpReady; none,
+            // or an engine that fails to start, leads to Error.
             if (processes.Length != 0)
             {
+                if (!MeteorHelper.Connect())
+                {
+                    await SetErrorCode(ERR_FAILED_TO_START_PRINTENGINE);
+                    await Machine.FireAsync(TriggerEvent.TriggerError);
+                    return;
+                }
                 await Machine.FireAsync(TriggerEvent.TriggerWaitForStartUpReady);
                 return;
             }
@@ -1949,10 +1988,15 @@ namespace PixelPaintGateway.StateMachine
         }
 
         /// <summary>
-        /// Waits until the controller program has stopped, then acknowledges the error.
+        /// Sets diImageLoadFailed, waits until the controller program has stopped, then
+        /// acknowledges the error.
         /// </summary>
         private async Task ExecuteWaitAckError()
         {
+            if (ImagesLoadedFailed != null)
+            {
+                await ImagesLoadedFailed.SetValue("1");
+            }
             // Check id controller execution state. If it is stopped there is really nothing to do.
             ExecutionState state = await RobApi2Connection.Rapid.Execution.GetExecutionStateAsync();
             // The event is reset before the handler is attached, so only a Stopped state reported
@@ -2187,8 +2231,8 @@ namespace PixelPaintGateway.StateMachine
         }
 
         /// <summary>
-        /// Sends an abort to the engine and cancels the shared token whatever the result, which
-        /// ends the waiting loops. On failure, a task writes the numeric return code through
+        /// Sends an abort to the engine, fires TriggerAbort and cancels the shared token whatever
+        /// the result, which ends the waiting loops. On failure, a task writes the numeric return code through
         /// SetErrorCode and then ERR_COMMAND_FAILED. The return code is logged as unhandled unless
         /// it equals one of the codes above.
         /// </summary>
@@ -2203,6 +2247,8 @@ namespace PixelPaintGateway.StateMachine
                     await SetErrorCode(ERR_COMMAND_FAILED);
                 }, _cts.Token);
             }
+            // Queued before the cancel, so the cancelled wait hands over to the Abort state.
+            _ = Machine.FireAsync(TriggerEvent.TriggerAbort);
             _cts.Cancel();
         }
         #endregion
