@@ -45,7 +45,14 @@ namespace ABB.Robotics.RobApi2.Paint.Sessions
             }
             foreach (Action<string> callback in callbacks)
             {
-                callback(value);
+                try
+                {
+                    callback(value);
+                }
+                catch (Exception)
+                {
+                    // A fault in the client's handler stays in the client; the controller goes on.
+                }
             }
         }
 

@@ -1,0 +1,264 @@
+/*
+ * The Engine's jobs, run as the program runs them on the stand-in controller and print engine.
+ */
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Nordetia.Meteor;
+using PixelPaintGateway.Meteor;
+using PixelPaintGateway.StateMachine;
+using Xunit;
+
+namespace PixelPaintGateway.Tests
+{
+    public class EngineTests
+    {
+        const string DoorJob = @"{ ""protocol"": ""pixelpaint"", ""version"": ""1"", ""job"": {
+            ""Name"": ""Door"", ""Bpp"": 2, ""Xleft"": 1, ""Ytop"": 0, ""Plane"": 1, ""Width"": 60,
+            ""Job_Options"": [ { ""Option"": 0, ""Images"": [ ""none.pgm"" ] },
+                               { ""Option"": 1, ""Images"": [ ""wide.pgm"", ""small.pgm"" ] } ] } }";
+
+        [Fact]
+        public void StartReachesWaitForJobWithConfigCreated()
+        {
+            using (Rig rig = new Rig())
+            {
+                Assert.True(File.Exists(StateMachine.Path.CFGFILE_PATH));
+                string log = rig.Log;
+                foreach (string state in new[] { "Init -> InitConfiguration", "InitConfiguration -> InitRobApiConnection",
+                    "-> InitConnectToPrintEngine", "InitConnectToPrintEngine -> WaitForStartUpReady", "WaitForStartUpReady -> WaitForJob" })
+                {
+                    Assert.Contains(state, log);
+                }
+                Assert.Equal(eRET.PI_OK, PrinterInterfaceCLS.PiGetPrnStatus(out TAppStatus status));
+                Assert.Equal(ePRINTERSTATE.IDLE, status.PrinterState);
+            }
+        }
+
+        [Fact]
+        public void PrintJobSendsTheOptionsImagesAndFollowsThePrinterBackToWaitForJob()
+        {
+            Rig.WriteJob("Door", DoorJob);
+            Rig.WriteImage("wide.pgm", 48, 10);
+            Rig.WriteImage("small.pgm", 16, 4);
+            using (Rig rig = new Rig())
+            {
+                List<string> headPower = Watch(rig, "giHeadPowerState", out CancellationTokenSource stop);
+                rig.RequestImages("Door", "1");
+
+                Rig.WaitFor(() => rig.Host.GetSignal("diImagesLoaded") == "1");
+                rig.WaitForLog("WaitForJobComplete -> WaitForJob");
+                stop.Cancel();
+
+                string log = rig.Log;
+                Assert.Contains("wide.pgm: ", log);
+                Assert.Contains("small.pgm: ", log);
+                Assert.DoesNotContain("none.pgm", log);
+                Assert.Contains("WaitForPccReady -> WaitForPccPrinting", log);
+                Assert.Contains("WaitForPccPrinting -> WaitForJobComplete", log);
+                Assert.Equal("FALSE", rig.Host.GetPersistent("bRequestImages"));
+                Assert.Equal("0", rig.Host.GetPersistent("nInkjetError"));
+                // Head power went on for the job and off at its end.
+                Assert.Contains("1", headPower);
+                Rig.WaitFor(() => rig.Host.GetSignal("giHeadPowerState") == "0");
+            }
+        }
+
+        [Fact]
+        public void HeadPowerStaysOffWhenNotEnabledForJobs()
+        {
+            Rig.WriteJob("Door", DoorJob);
+            Rig.WriteImage("wide.pgm", 48, 10);
+            Rig.WriteImage("small.pgm", 16, 4);
+            using (Rig rig = new Rig(c => c.EnableHeadPowerOnStartJob = false))
+            {
+                List<string> headPower = Watch(rig, "giHeadPowerState", out CancellationTokenSource stop);
+                rig.RequestImages("Door", "1");
+                rig.WaitForLog("WaitForJobComplete -> WaitForJob");
+                stop.Cancel();
+                Assert.DoesNotContain("1", headPower);
+            }
+        }
+
+        [Fact]
+        public void JobErrorsAreReportedToTheControllerAndAcknowledged()
+        {
+            Rig.WriteImage("wide.pgm", 48, 10);
+            File.WriteAllText(System.IO.Path.Combine(Rig.ImagesDir, "broken.pgm"), "not an image");
+            Rig.WriteJob("Broken", DoorJob.Replace("wide.pgm", "broken.pgm"));
+            Rig.WriteJob("Empty", DoorJob.Replace(@"""wide.pgm"", ""small.pgm""", ""));
+            Rig.WriteJob("Garbled", "{ protocol: ");
+            using (Rig rig = new Rig())
+            {
+                // The RAPID program runs until it has read the error, then stops to acknowledge it.
+                rig.Host.ExecutionState = ABB.Robotics.RobApi2.Paint.Rapid.ExecutionState.Running;
+                rig.RequestImages("Missing", "1");
+                Rig.WaitFor(() => rig.Engine.Machine.IsInState(SystemState.WaitAckError) && rig.Host.GetSignal("diImageLoadFailed") == "1");
+                Assert.Equal("35", rig.Host.GetPersistent("nInkjetError"));
+                Assert.EndsWith("Missing.json\"", rig.Host.GetPersistent("stInkjetErrorArg1"));
+                rig.Host.ExecutionState = ABB.Robotics.RobApi2.Paint.Rapid.ExecutionState.Stopped;
+                rig.WaitForLog("WaitAckError -> WaitForJob");
+
+                int acknowledged = 1;
+                foreach (var (module, option, code, arg1) in new[] {
+                    ("Garbled", "1", "35", "Garbled.json"),
+                    ("Broken", "1", "42", "broken.pgm"),
+                    ("Empty", "1", "36", ""),
+                    ("Broken", "0", "42", "none.pgm") })
+                {
+                    rig.Host.SetPersistent("nInkjetError", "0");
+                    rig.RequestImages(module, option);
+                    rig.WaitForLog("WaitAckError -> WaitForJob", ++acknowledged);
+                    Assert.Equal(code, rig.Host.GetPersistent("nInkjetError"));
+                    Assert.Equal("\"" + arg1 + "\"", rig.Host.GetPersistent("stInkjetErrorArg1"));
+                }
+            }
+        }
+
+        [Fact]
+        public void EnvelopeOfAnotherProtocolIsRejectedWithoutAJob()
+        {
+            Rig.WriteJob("Other", DoorJob.Replace("pixelpaint", "other"));
+            Rig.WriteJob("Version2", DoorJob.Replace(@"""version"": ""1""", @"""version"": ""2"""));
+            using (Rig rig = new Rig())
+            {
+                rig.RequestImages("Other", "1");
+                rig.WaitForLog("WaitAckError -> WaitForJob");
+                rig.RequestImages("Version2", "1");
+                rig.WaitForLog("WaitAckError -> WaitForJob", 2);
+                Assert.DoesNotContain("-> PutImages", rig.Log);
+                Assert.Equal("0", rig.Host.GetPersistent("nInkjetError"));
+            }
+        }
+
+        [Fact]
+        public void PingIsAnsweredOnPong()
+        {
+            using (Rig rig = new Rig())
+            {
+                rig.Host.SetPersistent("nPixelPaintPing", "17");
+                Rig.WaitFor(() => rig.Host.GetSignal("giPixelPaintPong") == "17");
+                rig.Host.SetPersistent("nPixelPaintPing", "0");
+                rig.Host.SetPersistent("nPixelPaintPing", "18");
+                Rig.WaitFor(() => rig.Host.GetSignal("giPixelPaintPong") == "18");
+            }
+        }
+
+        [Fact]
+        public void PrinterStateIsMirroredToTheController()
+        {
+            using (Rig rig = new Rig())
+            {
+                Rig.WaitFor(() => rig.Host.GetSignal("giPrinterState") == ((int)ePRINTERSTATE.IDLE).ToString());
+                Assert.Equal(eRET.PI_OK, PrinterCommands.STARTJOB(1));
+                Rig.WaitFor(() => rig.Host.GetSignal("giPrinterState") == ((int)ePRINTERSTATE.READY).ToString());
+            }
+        }
+
+        [Fact]
+        public void AbortStopsThePrintEngineJobAndReturnsToWaitForJob()
+        {
+            using (Rig rig = new Rig())
+            {
+                Assert.Equal(eRET.PI_OK, PrinterCommands.STARTJOB(1));
+                rig.Engine.Abort();
+                rig.WaitForLog("WaitForJob -> Abort [ TriggerAbort ]");
+                rig.WaitForLog("Abort -> WaitForJob");
+                PrinterInterfaceCLS.PiGetPrnStatus(out TAppStatus status);
+                Assert.Equal(ePRINTERSTATE.IDLE, status.PrinterState);
+            }
+        }
+
+        [Fact]
+        public void LostControllerIsReconnectedAndServedAgain()
+        {
+            using (Rig rig = new Rig())
+            {
+                rig.Host.Drop();
+                rig.WaitForLog("-> RobApiLost [ TriggerAckRobApiLost ]");
+                rig.Host.Restore();
+                rig.WaitForLog("WaitForStartUpReady -> WaitForJob", 2);
+                rig.Host.SetPersistent("nPixelPaintPing", "5");
+                Rig.WaitFor(() => rig.Host.GetSignal("giPixelPaintPong") == "5");
+            }
+        }
+
+        [Fact]
+        public void MonitorGoneIsRestartedWithKeepalive()
+        {
+            using (Rig rig = new Rig())
+            {
+                rig.Engine.ExternalProcess.Kill();
+                rig.WaitForLog("Restart external process...");
+                // Monitor itself is started on the WPF dispatcher, which is not here.
+                rig.WaitForLog("WaitForJob -> WaitForStartUpReady [ TriggerWaitForStartUpReady ]");
+            }
+        }
+
+        [Fact]
+        public void ExitStopsThePrintEngineAndMonitorAsConfigured()
+        {
+            using (Rig rig = new Rig(c => c.ShutDownPrintEngineOnExit = true))
+            {
+                var monitor = rig.Engine.ExternalProcess;
+                // The Exit state ends in the WPF application's shutdown, which cannot load here.
+                Record.Exception(() => rig.Engine.ExitApplication());
+                rig.WaitForLog("WaitForJob -> Exit [ TriggerExit ]");
+                rig.Dispose();
+
+                Assert.True(monitor.WaitForExit(5000));
+                PrinterInterfaceCLS.PiOpenPrinter();
+                Assert.NotEqual(eRET.PI_OK, PrinterInterfaceCLS.PiGetPrnStatus(out TAppStatus _));
+                PrinterInterfaceCLS.PiClosePrinter();
+            }
+        }
+
+        [Fact]
+        public void ChangedLogonReconnectsToTheNewController()
+        {
+            using (Rig rig = new Rig(c => c.Controller = "127.0.0.2", waitForJob: false))
+            {
+                rig.WaitForLog("Wait for robot connection...");
+                rig.Engine.Configuration.Config.Controller = "127.0.0.1";
+                rig.Engine.Configuration.ConfigChanged = true;
+                rig.Engine.Configuration.SaveConfig();
+                rig.WaitForLog("Logon information changed");
+                Rig.WaitFor(() => rig.Engine.Machine.IsInState(SystemState.WaitForJob));
+                Assert.Contains("\"Controller\": \"127.0.0.1\"", File.ReadAllText(StateMachine.Path.CFGFILE_PATH));
+            }
+        }
+
+        [Fact]
+        public void SubscriptionsAndStateGraphAreLogged()
+        {
+            using (Rig rig = new Rig())
+            {
+                rig.Engine.LogSubscriptionDetails();
+                Assert.Contains("nPixelPaintPing", rig.Log.Substring(rig.Log.IndexOf("Wait for request images")));
+                string dot = rig.Engine.ToDotGraph();
+                Assert.StartsWith("digraph", dot);
+                Assert.Contains("WaitForPccPrinting", dot);
+            }
+        }
+
+        static List<string> Watch(Rig rig, string signal, out CancellationTokenSource stop)
+        {
+            List<string> values = new List<string>();
+            CancellationTokenSource cts = new CancellationTokenSource();
+            Task.Run(() =>
+            {
+                while (!cts.IsCancellationRequested)
+                {
+                    lock (values)
+                    {
+                        values.Add(rig.Host.GetSignal(signal));
+                    }
+                    Thread.Sleep(20);
+                }
+            });
+            stop = cts;
+            return values;
+        }
+    }
+}

@@ -1,0 +1,175 @@
+/*
+ * Test rig: points the gateway's application-data folder and the controller's $home at a temporary
+ * folder before any test runs, keeps a Monitor process alive, boots the stand-in controller with
+ * the RAPID symbols that the gateway binds, and creates the Engine as the program does. The tests
+ * play the RAPID program through the controller.
+ */
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using ABB.Robotics.RobApi2.Communication;
+using PixelPaintGateway.StateMachine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PixelPaintGateway.Tests
+{
+    sealed class Rig : IDisposable
+    {
+        public static string Root;
+        public static string RobotHome;
+        public static string ImagesDir;
+
+        [ModuleInitializer]
+        internal static void SetUpFolders()
+        {
+            Root = Directory.CreateTempSubdirectory("ppg-tests").FullName;
+            RobotHome = System.IO.Path.Combine(Root, "robot");
+            ImagesDir = System.IO.Path.Combine(Root, "images");
+            Directory.CreateDirectory(System.IO.Path.Combine(RobotHome, "images"));
+            Directory.CreateDirectory(ImagesDir);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(Root, "appdata"));
+            Environment.SetEnvironmentVariable("APPDATA", System.IO.Path.Combine(Root, "appdata"));
+            Environment.SetEnvironmentVariable("ROBOT_HOME", RobotHome);
+        }
+
+        public ControllerHost Host { get; }
+        public Engine Engine { get; private set; }
+
+        /// <summary>
+        /// Starts from the default config.txt, with the images folder of the rig and the Monitor
+        /// left running on exit unless configure says otherwise.
+        /// </summary>
+        public Rig(Action<Config> configure = null, bool waitForJob = true)
+        {
+            StartMonitor();
+            if (File.Exists(StateMachine.Path.CFGFILE_PATH))
+            {
+                File.Delete(StateMachine.Path.CFGFILE_PATH);
+            }
+            ConfigDomain domain = new ConfigDomain();
+            domain.Config.ImageLocation = ImagesDir;
+            domain.Config.ShutDownPrintEngineOnExit = false;
+            configure?.Invoke(domain.Config);
+            domain.SaveConfig();
+
+            Host = ControllerHost.Start("127.0.0.1");
+            foreach (string name in new[] { "nPixelPaintPing", "nInkjetError", "nProgramOption1" })
+            {
+                Host.DeclarePersistent("T_ROB1", name, "0");
+            }
+            Host.DeclarePersistent("T_ROB1", "stProgramModule", "\"\"");
+            Host.DeclarePersistent("T_ROB1", "bRequestImages", "FALSE");
+            for (int i = 1; i <= 5; i++)
+            {
+                Host.DeclarePersistent("T_ROB1", "stInkjetErrorArg" + i, "\"\"");
+            }
+            foreach (string name in new[] { "giHeadPowerState", "giPixelPaintPong", "giPrinterState", "diImagesLoaded", "diImageLoadFailed" })
+            {
+                Host.DeclareSignal(name);
+            }
+
+            Engine = new Engine();
+            if (waitForJob)
+            {
+                WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null);
+            }
+        }
+
+        public static void StartMonitor()
+        {
+            if (Process.GetProcessesByName("Monitor").Length == 0)
+            {
+                Process.Start(System.IO.Path.Combine(AppContext.BaseDirectory, "Monitor"));
+            }
+        }
+
+        public static void WaitFor(Func<bool> condition, int timeoutMs = 20000)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// The log so far; the Engine's threads write it while it is read, so a torn read is retried.
+        /// </summary>
+        public string Log
+        {
+            get
+            {
+                while (true)
+                {
+                    try
+                    {
+                        return string.Concat(Engine.Logger.Logs.ToArray().Select(i => i.Message));
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Waits until the log holds the text count times in all.
+        /// </summary>
+        public void WaitForLog(string text, int count = 1)
+        {
+            WaitFor(() => Log.Split(text).Length > count);
+        }
+
+        /// <summary>
+        /// Writes the job file $home/images/module.json.
+        /// </summary>
+        public static void WriteJob(string module, string json)
+        {
+            File.WriteAllText(System.IO.Path.Combine(RobotHome, "images", module + ".json"), json);
+        }
+
+        /// <summary>
+        /// Writes a binary PGM image whose pixels run from black to white along each line.
+        /// </summary>
+        public static void WriteImage(string name, int width, int height)
+        {
+            using (FileStream file = File.Create(System.IO.Path.Combine(ImagesDir, name)))
+            {
+                byte[] header = System.Text.Encoding.ASCII.GetBytes($"P5\n{width} {height}\n255\n");
+                file.Write(header);
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        file.WriteByte((byte)(x * 255 / Math.Max(1, width - 1)));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Acts as the RAPID program asking for the images of a module and option.
+        /// </summary>
+        public void RequestImages(string module, string option)
+        {
+            Host.SetPersistent("stProgramModule", "\"" + module + "\"");
+            Host.SetPersistent("nProgramOption1", option);
+            Host.SetPersistent("bRequestImages", "TRUE");
+        }
+
+        public void Dispose()
+        {
+            if (Engine != null)
+            {
+                Engine.Dispose();
+                Engine = null;
+            }
+        }
+    }
+}
