@@ -16,8 +16,8 @@ namespace PixelPaintGateway.Tests
     {
         const string DoorJob = @"{ ""protocol"": ""pixelpaint"", ""version"": ""1"", ""job"": {
             ""Name"": ""Door"", ""Bpp"": 2, ""Xleft"": 1, ""Ytop"": 0, ""Plane"": 1, ""Width"": 60,
-            ""Job_Options"": [ { ""Option"": 0, ""Images"": [ ""none.pgm"" ] },
-                               { ""Option"": 1, ""Images"": [ ""wide.pgm"", ""small.pgm"" ] } ] } }";
+            ""Job_Options"": [ { ""Option"": 0, ""Images"": [ ""none.bmp"" ] },
+                               { ""Option"": 1, ""Images"": [ ""wide.bmp"", ""small.bmp"" ] } ] } }";
 
         [Fact]
         public void StartReachesWaitForJobWithConfigCreated()
@@ -40,8 +40,8 @@ namespace PixelPaintGateway.Tests
         public void PrintJobSendsTheOptionsImagesAndFollowsThePrinterBackToWaitForJob()
         {
             Rig.WriteJob("Door", DoorJob);
-            Rig.WriteImage("wide.pgm", 48, 10);
-            Rig.WriteImage("small.pgm", 16, 4);
+            Rig.WriteImage("wide.bmp", 48, 10);
+            Rig.WriteImage("small.bmp", 16, 4);
             using (Rig rig = new Rig())
             {
                 List<string> headPower = Watch(rig, "giHeadPowerState", out CancellationTokenSource stop);
@@ -52,9 +52,9 @@ namespace PixelPaintGateway.Tests
                 stop.Cancel();
 
                 string log = rig.Log;
-                Assert.Contains("wide.pgm: ", log);
-                Assert.Contains("small.pgm: ", log);
-                Assert.DoesNotContain("none.pgm", log);
+                Assert.Contains("wide.bmp: ", log);
+                Assert.Contains("small.bmp: ", log);
+                Assert.DoesNotContain("none.bmp", log);
                 Assert.Contains("WaitForPccReady -> WaitForPccPrinting", log);
                 Assert.Contains("WaitForPccPrinting -> WaitForJobComplete", log);
                 Assert.Equal("FALSE", rig.Host.GetPersistent("bRequestImages"));
@@ -69,8 +69,8 @@ namespace PixelPaintGateway.Tests
         public void HeadPowerStaysOffWhenNotEnabledForJobs()
         {
             Rig.WriteJob("Door", DoorJob);
-            Rig.WriteImage("wide.pgm", 48, 10);
-            Rig.WriteImage("small.pgm", 16, 4);
+            Rig.WriteImage("wide.bmp", 48, 10);
+            Rig.WriteImage("small.bmp", 16, 4);
             using (Rig rig = new Rig(c => c.EnableHeadPowerOnStartJob = false))
             {
                 List<string> headPower = Watch(rig, "giHeadPowerState", out CancellationTokenSource stop);
@@ -84,10 +84,10 @@ namespace PixelPaintGateway.Tests
         [Fact]
         public void JobErrorsAreReportedToTheControllerAndAcknowledged()
         {
-            Rig.WriteImage("wide.pgm", 48, 10);
-            File.WriteAllText(System.IO.Path.Combine(Rig.ImagesDir, "broken.pgm"), "not an image");
-            Rig.WriteJob("Broken", DoorJob.Replace("wide.pgm", "broken.pgm"));
-            Rig.WriteJob("Empty", DoorJob.Replace(@"""wide.pgm"", ""small.pgm""", ""));
+            Rig.WriteImage("wide.bmp", 48, 10);
+            File.WriteAllText(System.IO.Path.Combine(Rig.ImagesDir, "broken.bmp"), "not an image");
+            Rig.WriteJob("Broken", DoorJob.Replace("wide.bmp", "broken.bmp"));
+            Rig.WriteJob("Empty", DoorJob.Replace(@"""wide.bmp"", ""small.bmp""", ""));
             Rig.WriteJob("Garbled", "{ protocol: ");
             using (Rig rig = new Rig())
             {
@@ -103,9 +103,9 @@ namespace PixelPaintGateway.Tests
                 int acknowledged = 1;
                 foreach (var (module, option, code, arg1) in new[] {
                     ("Garbled", "1", "35", "Garbled.json"),
-                    ("Broken", "1", "42", "broken.pgm"),
+                    ("Broken", "1", "42", "broken.bmp"),
                     ("Empty", "1", "36", ""),
-                    ("Broken", "0", "42", "none.pgm") })
+                    ("Broken", "0", "42", "none.bmp") })
                 {
                     rig.Host.SetPersistent("nInkjetError", "0");
                     rig.RequestImages(module, option);
@@ -201,7 +201,7 @@ namespace PixelPaintGateway.Tests
         {
             using (Rig rig = new Rig(c => c.ShutDownPrintEngineOnExit = true))
             {
-                var monitor = rig.Engine.ExternalProcess;
+                var monitor = System.Diagnostics.Process.GetProcessById(rig.Engine.ExternalProcess.Id);
                 // The Exit state ends in the WPF application's shutdown, which cannot load here.
                 Record.Exception(() => rig.Engine.ExitApplication());
                 rig.WaitForLog("WaitForJob -> Exit [ TriggerExit ]");

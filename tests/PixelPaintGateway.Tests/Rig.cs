@@ -123,7 +123,14 @@ namespace PixelPaintGateway.Tests
         /// </summary>
         public void WaitForLog(string text, int count = 1)
         {
-            WaitFor(() => Log.Split(text).Length > count);
+            try
+            {
+                WaitFor(() => Log.Split(text).Length > count);
+            }
+            catch (Exception)
+            {
+                Assert.Fail($"'{text}' not logged {count} times in:\n{Log}");
+            }
         }
 
         /// <summary>
@@ -135,20 +142,31 @@ namespace PixelPaintGateway.Tests
         }
 
         /// <summary>
-        /// Writes a binary PGM image whose pixels run from black to white along each line.
+        /// Writes a 24-bit bitmap whose pixels run from black to white along each line.
         /// </summary>
         public static void WriteImage(string name, int width, int height)
         {
-            using (FileStream file = File.Create(System.IO.Path.Combine(ImagesDir, name)))
+            int stride = (width * 3 + 3) / 4 * 4;
+            using (BinaryWriter file = new BinaryWriter(File.Create(System.IO.Path.Combine(ImagesDir, name))))
             {
-                byte[] header = System.Text.Encoding.ASCII.GetBytes($"P5\n{width} {height}\n255\n");
-                file.Write(header);
+                file.Write((ushort)0x4D42);
+                file.Write(54 + stride * height);
+                file.Write(0);
+                file.Write(54);
+                file.Write(40);
+                file.Write(width);
+                file.Write(height);
+                file.Write((ushort)1);
+                file.Write((ushort)24);
+                file.Write(new byte[24]);
                 for (int y = 0; y < height; y++)
                 {
-                    for (int x = 0; x < width; x++)
+                    byte[] line = new byte[stride];
+                    for (int x = 0; x < width * 3; x++)
                     {
-                        file.WriteByte((byte)(x * 255 / Math.Max(1, width - 1)));
+                        line[x] = (byte)(x / 3 * 255 / Math.Max(1, width - 1));
                     }
+                    file.Write(line);
                 }
             }
         }
