@@ -32,6 +32,8 @@ namespace PixelPaintGateway.Tests
             ImagesDir = System.IO.Path.Combine(Root, "images");
             Directory.CreateDirectory(System.IO.Path.Combine(RobotHome, "images"));
             Directory.CreateDirectory(ImagesDir);
+            // .NET names the application-data folder only once it exists.
+            Directory.CreateDirectory(System.IO.Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("APPDATA", System.IO.Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("ROBOT_HOME", RobotHome);
@@ -42,9 +44,10 @@ namespace PixelPaintGateway.Tests
 
         /// <summary>
         /// Starts from the default config.txt, with the images folder of the rig and the Monitor
-        /// left running on exit unless configure says otherwise.
+        /// left running on exit unless configure says otherwise. create makes the Engine where the
+        /// program's own creator is under test.
         /// </summary>
-        public Rig(Action<Config> configure = null, bool waitForJob = true)
+        public Rig(Action<Config> configure = null, bool waitForJob = true, Func<Engine> create = null)
         {
             StartMonitor();
             if (File.Exists(StateMachine.Path.CFGFILE_PATH))
@@ -73,7 +76,7 @@ namespace PixelPaintGateway.Tests
                 Host.DeclareSignal(name);
             }
 
-            Engine = new Engine();
+            Engine = create?.Invoke() ?? new Engine();
             if (waitForJob)
             {
                 WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null);

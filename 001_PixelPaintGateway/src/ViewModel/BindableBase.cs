@@ -10,7 +10,8 @@ namespace PixelPaintGateway.ViewModel
 {
     public abstract class BindableBase : INotifyPropertyChanged
     {
-        private static Dispatcher _dispatcher;
+        // Held as object so that raising without a dispatcher never loads WPF.
+        private static object _dispatcher;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -36,13 +37,26 @@ namespace PixelPaintGateway.ViewModel
             {
                 return;
             }
-            if (_dispatcher == null || _dispatcher.CheckAccess())
+            if (_dispatcher == null)
             {
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
             else
             {
-                _dispatcher.BeginInvoke(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
+                RaiseOnDispatcher(propertyName);
+            }
+        }
+
+        private void RaiseOnDispatcher(string propertyName)
+        {
+            Dispatcher dispatcher = (Dispatcher)_dispatcher;
+            if (dispatcher.CheckAccess())
+            {
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            }
+            else
+            {
+                dispatcher.BeginInvoke(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
             }
         }
     }
