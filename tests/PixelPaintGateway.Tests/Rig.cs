@@ -33,9 +33,9 @@ namespace PixelPaintGateway.Tests
             Directory.CreateDirectory(System.IO.Path.Combine(RobotHome, "images"));
             Directory.CreateDirectory(ImagesDir);
             // .NET names the application-data folder only once it exists.
-            Directory.CreateDirectory(System.IO.Path.Combine(Root, "appdata"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(Root, "appdata"));
-            Environment.SetEnvironmentVariable("APPDATA", System.IO.Path.Combine(Root, "appdata"));
+            string appData = Directory.CreateDirectory(System.IO.Path.Combine(Root, "appdata")).FullName;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            Environment.SetEnvironmentVariable("APPDATA", appData);
             Environment.SetEnvironmentVariable("ROBOT_HOME", RobotHome);
         }
 
@@ -79,7 +79,9 @@ namespace PixelPaintGateway.Tests
             Engine = create?.Invoke() ?? new Engine();
             if (waitForJob)
             {
-                WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null);
+                // Ready once the WaitForJob action waits for a request, with the controller symbols bound.
+                WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null
+                    && Log.Contains("Wait for request images"));
             }
         }
 
