@@ -199,8 +199,15 @@ namespace PixelPaintGateway.Tests
         [Fact]
         public void ExitStopsThePrintEngineAndMonitorAsConfigured()
         {
+            Rig.WriteJob("Door", DoorJob);
+            Rig.WriteImage("wide.bmp", 48, 10);
+            Rig.WriteImage("small.bmp", 16, 4);
             using (Rig rig = new Rig(c => c.ShutDownPrintEngineOnExit = true))
             {
+                // A print job switches head power on and off before the exit.
+                rig.RequestImages("Door", "1");
+                rig.WaitForLog("WaitForJobComplete -> WaitForJob");
+                rig.WaitForLog("Wait for request images", 2);
                 var monitor = System.Diagnostics.Process.GetProcessById(rig.Engine.ExternalProcess.Id);
                 // The Exit state ends in the WPF application's shutdown, which cannot load here.
                 Record.Exception(() => rig.Engine.ExitApplication());

@@ -25,7 +25,7 @@ namespace PixelPaintGateway.Meteor
 
         private DateTime LastPowerUpRequest = new DateTime(0);
         /// <summary>
-        /// StopPrintEngine sends the stop call only while this is true, and SetHeadPower clears it.
+        /// StopPrintEngine sends the stop call only while this is true.
         /// </summary>
         private bool bPrintEngineRunning = false;
 
@@ -136,7 +136,6 @@ namespace PixelPaintGateway.Meteor
         {
             eRET ret = 0;
             ret = PrinterInterfaceCLS.PiSetHeadPower(state);
-            bPrintEngineRunning = false;
             return ret == 0;
         }
 
