@@ -176,7 +176,9 @@ namespace PixelPaintGateway.Tests
             using (Rig rig = new Rig())
             {
                 rig.Host.Drop();
-                rig.WaitForLog("-> RobApiLost [ TriggerAckRobApiLost ]");
+                // The Engine reconnects through RobApiLost, or through Error when its WaitForJob
+                // action sees the cancelled token first.
+                rig.WaitForLog("-><- Lost");
                 rig.Host.Restore();
                 rig.WaitForLog("WaitForStartUpReady -> WaitForJob", 2);
                 rig.Host.SetPersistent("nPixelPaintPing", "5");

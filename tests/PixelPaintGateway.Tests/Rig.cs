@@ -80,8 +80,15 @@ namespace PixelPaintGateway.Tests
             if (waitForJob)
             {
                 // Ready once the WaitForJob action waits for a request, with the controller symbols bound.
-                WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null
-                    && Log.Contains("Wait for request images"));
+                try
+                {
+                    WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null
+                        && Log.Contains("Wait for request images"));
+                }
+                catch (Exception)
+                {
+                    Assert.Fail($"not ready in state {Engine.Machine.State}, log:\n{Log}");
+                }
             }
         }
 
