@@ -80,15 +80,8 @@ namespace PixelPaintGateway.Tests
             if (waitForJob)
             {
                 // Ready once the WaitForJob action waits for a request, with the controller symbols bound.
-                try
-                {
-                    WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null
-                        && Log.Contains("Wait for request images"));
-                }
-                catch (Exception)
-                {
-                    Assert.Fail($"not ready in state {Engine.Machine.State}, log:\n{Log}");
-                }
+                WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null
+                    && Log.Contains("Wait for request images"), () => $"not ready in state {Engine.Machine.State}, log:\n{Log}");
             }
         }
 
@@ -100,12 +93,18 @@ namespace PixelPaintGateway.Tests
             }
         }
 
-        public static void WaitFor(Func<bool> condition, int timeoutMs = 20000)
+        /// <summary>
+        /// Polls the condition; on time-out fails with the text that failure makes then.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition, Func<string> failure = null, int timeoutMs = 20000)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out");
+                if (watch.ElapsedMilliseconds >= timeoutMs)
+                {
+                    Assert.Fail(failure?.Invoke() ?? "timed out");
+                }
                 Thread.Sleep(50);
             }
         }
@@ -135,14 +134,7 @@ namespace PixelPaintGateway.Tests
         /// </summary>
         public void WaitForLog(string text, int count = 1)
         {
-            try
-            {
-                WaitFor(() => Log.Split(text).Length > count);
-            }
-            catch (Exception)
-            {
-                Assert.Fail($"'{text}' not logged {count} times in:\n{Log}");
-            }
+            WaitFor(() => Log.Split(text).Length > count, () => $"'{text}' not logged {count} times in:\n{Log}");
         }
 
         /// <summary>
