@@ -19,6 +19,13 @@ namespace PixelPaintGateway.Tests
             ""Job_Options"": [ { ""Option"": 0, ""Images"": [ ""none.bmp"" ] },
                                { ""Option"": 1, ""Images"": [ ""wide.bmp"", ""small.bmp"" ] } ] } }";
 
+        static void WriteDoorJob()
+        {
+            Rig.WriteJob("Door", DoorJob);
+            Rig.WriteImage("wide.bmp", 48, 10);
+            Rig.WriteImage("small.bmp", 16, 4);
+        }
+
         [Fact]
         public void StartReachesWaitForJobWithConfigCreated()
         {
@@ -39,9 +46,7 @@ namespace PixelPaintGateway.Tests
         [Fact]
         public void PrintJobSendsTheOptionsImagesAndFollowsThePrinterBackToWaitForJob()
         {
-            Rig.WriteJob("Door", DoorJob);
-            Rig.WriteImage("wide.bmp", 48, 10);
-            Rig.WriteImage("small.bmp", 16, 4);
+            WriteDoorJob();
             using (Rig rig = new Rig())
             {
                 List<string> headPower = Watch(rig, "giHeadPowerState", out CancellationTokenSource stop);
@@ -68,9 +73,7 @@ namespace PixelPaintGateway.Tests
         [Fact]
         public void HeadPowerStaysOffWhenNotEnabledForJobs()
         {
-            Rig.WriteJob("Door", DoorJob);
-            Rig.WriteImage("wide.bmp", 48, 10);
-            Rig.WriteImage("small.bmp", 16, 4);
+            WriteDoorJob();
             using (Rig rig = new Rig(c => c.EnableHeadPowerOnStartJob = false))
             {
                 List<string> headPower = Watch(rig, "giHeadPowerState", out CancellationTokenSource stop);
@@ -201,9 +204,7 @@ namespace PixelPaintGateway.Tests
         [Fact]
         public void ExitStopsThePrintEngineAndMonitorAsConfigured()
         {
-            Rig.WriteJob("Door", DoorJob);
-            Rig.WriteImage("wide.bmp", 48, 10);
-            Rig.WriteImage("small.bmp", 16, 4);
+            WriteDoorJob();
             using (Rig rig = new Rig(c => c.ShutDownPrintEngineOnExit = true))
             {
                 // A print job switches head power on and off before the exit.
