@@ -40,8 +40,15 @@ namespace Nordetia.Meteor
                 }
                 catch (Exception)
                 {
-                    // Any write failure turns logging off for the rest of the run; later calls do
-                    // nothing until LogOpen is called again.
+                    // Any write failure closes the file and turns logging off for the rest of the
+                    // run; later calls do nothing until LogOpen is called again.
+                    try
+                    {
+                        writer.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     writer = null;
                 }
             }

@@ -41,6 +41,12 @@ namespace PixelPaintGateway.Tests
                 Assert.Equal(eRET.PI_OK, PrinterInterfaceCLS.PiGetPrnStatus(out TAppStatus status));
                 Assert.Equal(ePRINTERSTATE.IDLE, status.PrinterState);
             }
+            // A controller program without the ping and error code persistents still has its requests served.
+            using (Rig rig = new Rig(without: new[] { "nPixelPaintPing", "nInkjetError" }))
+            {
+                rig.RequestImages("Missing", "1");
+                rig.WaitForLog("WaitForJob -> GetImages");
+            }
         }
 
         [Fact]
@@ -170,6 +176,20 @@ namespace PixelPaintGateway.Tests
                 rig.WaitForLog("Abort -> WaitForJob");
                 PrinterInterfaceCLS.PiGetPrnStatus(out TAppStatus status);
                 Assert.Equal(ePRINTERSTATE.IDLE, status.PrinterState);
+
+                // Aborted as the job starts to wait for READY, which the engine then never reports.
+                WriteDoorJob();
+                rig.WaitForLog("Wait for request images", 2);
+                rig.Engine.Machine.OnTransitioned(t =>
+                {
+                    if (t.Destination == SystemState.WaitForPccReady)
+                    {
+                        rig.Engine.Abort();
+                    }
+                });
+                rig.RequestImages("Door", "1");
+                rig.WaitForLog("WaitForPccReady -> Abort [ TriggerAbort ]");
+                rig.WaitForLog("Abort -> WaitForJob", 2);
             }
         }
 
@@ -198,6 +218,21 @@ namespace PixelPaintGateway.Tests
                 rig.WaitForLog("Restart external process...");
                 // Monitor itself is started on the WPF dispatcher, which is not here.
                 rig.WaitForLog("WaitForJob -> WaitForStartUpReady [ TriggerWaitForStartUpReady ]");
+            }
+            // With no Monitor and no start at start-up, the Engine goes to Error until one is there.
+            using (Rig rig = new Rig(c => c.StartPrintEngineOnStartUp = false, false, () =>
+            {
+                foreach (System.Diagnostics.Process monitor in System.Diagnostics.Process.GetProcessesByName("Monitor"))
+                {
+                    monitor.Kill();
+                    monitor.WaitForExit();
+                }
+                return new Engine();
+            }))
+            {
+                rig.WaitForLog("InitConnectToPrintEngine -> Error");
+                Rig.StartMonitor();
+                Rig.WaitFor(() => rig.Engine.Machine.IsInState(SystemState.WaitForJob));
             }
         }
 

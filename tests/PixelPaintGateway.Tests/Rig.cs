@@ -45,9 +45,9 @@ namespace PixelPaintGateway.Tests
         /// <summary>
         /// Starts from the default config.txt, with the images folder of the rig and the Monitor
         /// left running on exit unless configure says otherwise. create makes the Engine where the
-        /// program's own creator is under test.
+        /// program's own creator is under test; without names symbols the controller's program lacks.
         /// </summary>
-        public Rig(Action<Config> configure = null, bool waitForJob = true, Func<Engine> create = null)
+        public Rig(Action<Config> configure = null, bool waitForJob = true, Func<Engine> create = null, params string[] without)
         {
             StartMonitor();
             if (File.Exists(StateMachine.Path.CFGFILE_PATH))
@@ -60,22 +60,7 @@ namespace PixelPaintGateway.Tests
             configure?.Invoke(domain.Config);
             domain.SaveConfig();
 
-            Host = ControllerHost.Start("127.0.0.1");
-            foreach (string name in new[] { "nPixelPaintPing", "nInkjetError", "nProgramOption1" })
-            {
-                Host.DeclarePersistent("T_ROB1", name, "0");
-            }
-            Host.DeclarePersistent("T_ROB1", "stProgramModule", "\"\"");
-            Host.DeclarePersistent("T_ROB1", "bRequestImages", "FALSE");
-            for (int i = 1; i <= 5; i++)
-            {
-                Host.DeclarePersistent("T_ROB1", "stInkjetErrorArg" + i, "\"\"");
-            }
-            foreach (string name in new[] { "giHeadPowerState", "giPixelPaintPong", "giPrinterState", "diImagesLoaded", "diImageLoadFailed" })
-            {
-                Host.DeclareSignal(name);
-            }
-
+            Host = Boot(without);
             Engine = create?.Invoke() ?? new Engine();
             if (waitForJob)
             {
@@ -83,6 +68,28 @@ namespace PixelPaintGateway.Tests
                 WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null
                     && Log.Contains("Wait for request images"), () => $"not ready in state {Engine.Machine.State}, log:\n{Log}");
             }
+        }
+
+        /// <summary>
+        /// Boots a controller at 127.0.0.1 with the RAPID symbols that the gateway binds, less those named.
+        /// </summary>
+        public static ControllerHost Boot(params string[] without)
+        {
+            ControllerHost host = ControllerHost.Start("127.0.0.1");
+            foreach (string name in new[] { "nPixelPaintPing", "nInkjetError", "nProgramOption1" }.Except(without))
+            {
+                host.DeclarePersistent("T_ROB1", name, "0");
+            }
+            foreach (string name in new[] { "stProgramModule", "stInkjetErrorArg1", "stInkjetErrorArg2", "stInkjetErrorArg3", "stInkjetErrorArg4", "stInkjetErrorArg5" }.Except(without))
+            {
+                host.DeclarePersistent("T_ROB1", name, "\"\"");
+            }
+            host.DeclarePersistent("T_ROB1", "bRequestImages", "FALSE");
+            foreach (string name in new[] { "giHeadPowerState", "giPixelPaintPong", "giPrinterState", "diImagesLoaded", "diImageLoadFailed" })
+            {
+                host.DeclareSignal(name);
+            }
+            return host;
         }
 
         public static void StartMonitor()

@@ -133,7 +133,7 @@ namespace PixelPaintGateway.StateMachine
         /// <summary>
         /// Set by the bRequestImages handler when a request arrives and no job is in progress.
         /// ExecuteAbort and the process-exit handler also set it to wake the WaitForJob loop. It is
-        /// reset on every entry to WaitForJob.
+        /// reset on every entry to WaitForJob, and set again there while bRequestImages reads TRUE.
         /// </summary>
         private ManualResetEvent _waitEventRequestImages = new ManualResetEvent(false);
         /// <summary>
@@ -143,7 +143,8 @@ namespace PixelPaintGateway.StateMachine
         private ManualResetEvent _waitEventStopped = new ManualResetEvent(false);
         /// <summary>
         /// Set whenever nInkjetError reads "0", either at symbol binding or through its change
-        /// handler. SetErrorCode waits up to one second on it before writing the next code.
+        /// handler. SetErrorCode waits up to one second on it and resets it before writing the next
+        /// code.
         /// </summary>
         private ManualResetEvent _waitErrorCodeReset = new ManualResetEvent(false);
         /// <summary>
@@ -207,7 +208,8 @@ namespace PixelPaintGateway.StateMachine
 
         /// <summary>
         /// Returns at once. State configuration and activation run on a thread-pool task, so the
-        /// first states run after construction has finished.
+        /// first states run after construction has finished. A fault of that task is written to the
+        /// log.
         /// </summary>
         public Engine()
         {
@@ -225,7 +227,7 @@ namespace PixelPaintGateway.StateMachine
                     await ConfigureStateMachine();
                     await Machine.ActivateAsync();
 
-                }, _cts.Token);
+                }, _cts.Token).ContinueWith(t => Logger.WriteLine(t.Exception.ToString(), true), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch { }
         } 
@@ -820,10 +822,9 @@ namespace PixelPaintGateway.StateMachine
 
         /// <summary>
         /// Binds every controller symbol the gateway uses, subscribes handlers and is run again
-        /// after each reconnect. Ping and nInkjetError are looked up with errors suppressed. Any
-        /// other missing persistent writes ERR_INKJET_PROTOCOL_ERROR with its name. Handlers are
-        /// added last because AddHandlersToChangedEvents dereferences _ping, _inkjetError and
-        /// _requestImages.
+        /// after each reconnect. Ping and nInkjetError are looked up with errors suppressed and may
+        /// stay null. Any other missing persistent writes ERR_INKJET_PROTOCOL_ERROR with its name.
+        /// Handlers are added last because AddHandlersToChangedEvents dereferences _requestImages.
         /// </summary>
         private async Task GetVariablesAsync()
         {
@@ -853,8 +854,8 @@ namespace PixelPaintGateway.StateMachine
 
             // An nInkjetError that already reads "0" releases the reset event, so the first
             // SetErrorCode call does not wait its full second.
-            string inkjetErr = await _inkjetError.GetValueAsync();
-            if (inkjetErr.ToLower() == "0")
+            string inkjetErr = _inkjetError == null ? null : await _inkjetError.GetValueAsync();
+            if (inkjetErr?.ToLower() == "0")
             {
                 _waitErrorCodeReset.Set();
             }
@@ -875,36 +876,42 @@ namespace PixelPaintGateway.StateMachine
         {
             Logger.WriteLine("<<<<<<<<<<<<<   AddHandlersToChangedEvents >>>>>>>>>>>>>>>>", true);
 
-            await _ping.AddHandlerToChangedEvent(async (object sender, ValueChangedEventArgs arg) =>
+            if (_ping != null)
             {
-                Logger.WriteLine("_ping : {0} ", arg.Value ?? "arg == null");
-                // Empty and "0" values are skipped, so the pong signal keeps the last nonzero
-                // ping. For example, a ping of 17 sets the pong signal to 17.
-                if (arg.Value != null && arg.Value.Length > 0 && arg.Value != "0")
+                await _ping.AddHandlerToChangedEvent(async (object sender, ValueChangedEventArgs arg) =>
                 {
-                    string pongVal = arg.Value;
-                    if(_pong != null)
+                    Logger.WriteLine("_ping : {0} ", arg.Value ?? "arg == null");
+                    // Empty and "0" values are skipped, so the pong signal keeps the last nonzero
+                    // ping. For example, a ping of 17 sets the pong signal to 17.
+                    if (arg.Value != null && arg.Value.Length > 0 && arg.Value != "0")
                     {
-                        bool res;
-                        res = await _pong.SetValue(pongVal);
-                        if (!res)
+                        string pongVal = arg.Value;
+                        if(_pong != null)
                         {
-                            this.Logger.WriteLine("Failed to set pong group signal!", true);
+                            bool res;
+                            res = await _pong.SetValue(pongVal);
+                            if (!res)
+                            {
+                                this.Logger.WriteLine("Failed to set pong group signal!", true);
+                            }
                         }
                     }
-                }
-            });
+                });
+            }
 
-            await _inkjetError.AddHandlerToChangedEvent((object sender, ValueChangedEventArgs arg) =>
+            if (_inkjetError != null)
             {
-                Logger.WriteLine("_inkjetError : {0} ", arg.Value ?? "arg == null");
-                // The comparison is on the text "0" after lower-casing. Any other code leaves the
-                // event as it was.
-                if (arg.Value != null && arg.Value.ToLower() == "0")
+                await _inkjetError.AddHandlerToChangedEvent((object sender, ValueChangedEventArgs arg) =>
                 {
-                    _waitErrorCodeReset.Set();
-                }
-            });
+                    Logger.WriteLine("_inkjetError : {0} ", arg.Value ?? "arg == null");
+                    // The comparison is on the text "0" after lower-casing. Any other code leaves the
+                    // event as it was.
+                    if (arg.Value != null && arg.Value.ToLower() == "0")
+                    {
+                        _waitErrorCodeReset.Set();
+                    }
+                });
+            }
 
             await _requestImages.AddHandlerToChangedEvent((object sender, ValueChangedEventArgs arg) =>
             {
@@ -1107,6 +1114,7 @@ namespace PixelPaintGateway.StateMachine
             {
                 Logger.WriteLine("INTERNAL_ERROR, Waiting for controller to reset error code timed out!", true);
             }
+            _waitErrorCodeReset.Reset();
 
             if (_inkjetErrorArg1 != null)
             {
@@ -1544,7 +1552,14 @@ namespace PixelPaintGateway.StateMachine
                     Logger.WriteLine(string.Format("Failed to get external process: {0}", processName), true);
                 }
             }
-            this.Logger.WriteLine(string.Format("External process: {0}, id: {1}, pri: {2}, start time: {3} ", ExternalProcess.ProcessName, ExternalProcess.Id, ExternalProcess.BasePriority, ExternalProcess.StartTime), true);
+            try
+            {
+                this.Logger.WriteLine(string.Format("External process: {0}, id: {1}, pri: {2}, start time: {3} ", ExternalProcess.ProcessName, ExternalProcess.Id, ExternalProcess.BasePriority, ExternalProcess.StartTime), true);
+            }
+            catch (InvalidOperationException)
+            {
+                // No Monitor was found or started, so the process has no name, id or start time.
+            }
             // Polling every 250 ms produces the PccStateUpdated events that every later wait
             // depends on. It is started each time this state is entered.
             MeteorHelper.StartPolling(250);
@@ -1726,6 +1741,18 @@ namespace PixelPaintGateway.StateMachine
                 MeteorHelper.PccStateUpdated += handler;
 
                 _waitEventRequestImages.Reset();
+                // A request made while the last job was still running reads TRUE already. A
+                // persistent of a lost connection cannot be read; the wait then goes on as before.
+                try
+                {
+                    if (RequestImages?.Value == "TRUE")
+                    {
+                        _waitEventRequestImages.Set();
+                    }
+                }
+                catch (Exception)
+                {
+                }
 
                 Logger.WriteLine("Wait for request images...", true);
                 // The null checks keep the loop from throwing while Dispose clears the request
@@ -1736,6 +1763,7 @@ namespace PixelPaintGateway.StateMachine
                     Logger.WriteLineWithSpinner("Wait for request images...");
                     await Task.Delay(250);
                 }
+                MeteorHelper.PccStateUpdated -= handler;
 
                 // A cancelled token is replaced here so that later waits can run, and the machine
                 // is sent to Error, which restarts from InitConfiguration.
@@ -1785,6 +1813,7 @@ namespace PixelPaintGateway.StateMachine
             {
                 Logger.WriteLine("Error: Function ExecuteGetImages() Failed. Could not read Json file.", true);
                 Logger.WriteLine(ex.Message, true);
+                Job = null;
             }
 
             if (Job == null)
@@ -1926,7 +1955,7 @@ namespace PixelPaintGateway.StateMachine
                 eRET rval = PrinterCommands.STARTFDOC(DocId++);
                 if(rval != eRET.NO_ERROR)
                 {
-                    await SetErrorCode(ERR_FAILED_TO_START_FDOC, DocId.ToString(), ((int)rval).ToString());
+                    await SetErrorCode(ERR_FAILED_TO_START_FDOC, (DocId - 1).ToString(), ((int)rval).ToString());
                     await Machine.FireAsync(TriggerEvent.TriggerWaitAckError);
                     return;
                 }
@@ -1961,7 +1990,7 @@ namespace PixelPaintGateway.StateMachine
                     rval = PrinterCommands.ENDDOC();
                     if (rval != eRET.NO_ERROR)
                     {
-                        await SetErrorCode(ERR_FAILED_TO_ENDDOC, DocId.ToString(), rval.ToString());
+                        await SetErrorCode(ERR_FAILED_TO_ENDDOC, (DocId - 1).ToString(), rval.ToString());
                         await Machine.FireAsync(TriggerEvent.TriggerWaitAckError);
                         return;
                     }
@@ -2000,7 +2029,7 @@ namespace PixelPaintGateway.StateMachine
             // Check id controller execution state. If it is stopped there is really nothing to do.
             ExecutionState state = await RobApi2Connection.Rapid.Execution.GetExecutionStateAsync();
             // The event is reset before the handler is attached, so only a Stopped state reported
-            // during this wait releases it.
+            // during this wait, or read once the handler is attached, releases it.
             _waitEventStopped.Reset();
             if (state == ExecutionState.Running)
             {
@@ -2008,6 +2037,11 @@ namespace PixelPaintGateway.StateMachine
                 // OnExecutionStateChanged sees Stopped. The gateway accepts no new job until the
                 // controller program stops.
                 await RobApi2Connection.Rapid.Execution.AddHandlerToChangedEvent(OnExecutionStateChanged);
+                // A stop between the first read and the subscription reports no change.
+                if (await RobApi2Connection.Rapid.Execution.GetExecutionStateAsync() == ExecutionState.Stopped)
+                {
+                    _waitEventStopped.Set();
+                }
                 // A token cancelled by an abort or a lost connection is replaced in both branches,
                 // so the next WaitForJob loop can wait again.
                 if (_cts.Token.IsCancellationRequested)
@@ -2074,7 +2108,8 @@ namespace PixelPaintGateway.StateMachine
 
         /// <summary>
         /// Subscribes a handler that removes itself when a status reports READY. This state then
-        /// blocks in 250 ms WaitOne steps, and the loop ends only when that handler sets the event.
+        /// blocks in 250 ms WaitOne steps until that handler sets the event or the token is
+        /// cancelled; WaitForPccPrinting then returns a cancelled wait to WaitForJob.
         /// </summary>
         private async Task ExecuteWaitForPccReady()
         {
@@ -2091,7 +2126,7 @@ namespace PixelPaintGateway.StateMachine
             MeteorHelper.PccStateUpdated += handler;
 
             Logger.WriteLine("Wait for Pcc-e to be ready...", true);
-            while (_waitEventReady.WaitOne(250) == false)
+            while (!_cts.IsCancellationRequested && _waitEventReady.WaitOne(250) == false)
             {
                 Logger.WriteLineWithSpinner("Wait for Pcc-e to be ready...");
             }
@@ -2245,7 +2280,7 @@ namespace PixelPaintGateway.StateMachine
                 {
                     await SetErrorCode((int)rval, null);
                     await SetErrorCode(ERR_COMMAND_FAILED);
-                }, _cts.Token);
+                });
             }
             // Queued before the cancel, so the cancelled wait hands over to the Abort state.
             _ = Machine.FireAsync(TriggerEvent.TriggerAbort);

@@ -105,9 +105,9 @@ namespace PixelPaintGateway.StateMachine
                     // The first call inserts " |" before the newline, so "Wait\n" becomes "Wait
                     // |\n". Later calls replace the character before the newline with
                     // spinner[_counter % 4], and _counter is shared by all spinner lines.
-                    if(itemMessage.IndexOfAny(spinner) != -1)
+                    if(lastIndex > 1 && itemMessage[lastIndex - 2] == ' ' && spinner.Contains(itemMessage[lastIndex - 1]))
                     {
-                        item.Message = itemMessage.Replace(itemMessage[lastIndex - 1], spinner[this._counter++ % 4]);
+                        item.Message = itemMessage.Remove(lastIndex - 1, 1).Insert(lastIndex - 1, spinner[this._counter++ % 4].ToString());
                     }
                     else
                         item.Message = itemMessage.Insert(lastIndex, " |");
