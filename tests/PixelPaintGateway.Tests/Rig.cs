@@ -60,7 +60,21 @@ namespace PixelPaintGateway.Tests
             configure?.Invoke(domain.Config);
             domain.SaveConfig();
 
-            Host = Boot(without);
+            Host = ControllerHost.Start("127.0.0.1");
+            foreach (string name in new[] { "nPixelPaintPing", "nInkjetError", "nProgramOption1" }.Except(without))
+            {
+                Host.DeclarePersistent("T_ROB1", name, "0");
+            }
+            foreach (string name in new[] { "stProgramModule", "stInkjetErrorArg1", "stInkjetErrorArg2", "stInkjetErrorArg3", "stInkjetErrorArg4", "stInkjetErrorArg5" }.Except(without))
+            {
+                Host.DeclarePersistent("T_ROB1", name, "\"\"");
+            }
+            Host.DeclarePersistent("T_ROB1", "bRequestImages", "FALSE");
+            foreach (string name in new[] { "giHeadPowerState", "giPixelPaintPong", "giPrinterState", "diImagesLoaded", "diImageLoadFailed" })
+            {
+                Host.DeclareSignal(name);
+            }
+
             Engine = create?.Invoke() ?? new Engine();
             if (waitForJob)
             {
@@ -68,28 +82,6 @@ namespace PixelPaintGateway.Tests
                 WaitFor(() => Engine.Machine.IsInState(SystemState.WaitForJob) && Engine.InkjetErrorArg5 != null
                     && Log.Contains("Wait for request images"), () => $"not ready in state {Engine.Machine.State}, log:\n{Log}");
             }
-        }
-
-        /// <summary>
-        /// Boots a controller at 127.0.0.1 with the RAPID symbols that the gateway binds, less those named.
-        /// </summary>
-        public static ControllerHost Boot(params string[] without)
-        {
-            ControllerHost host = ControllerHost.Start("127.0.0.1");
-            foreach (string name in new[] { "nPixelPaintPing", "nInkjetError", "nProgramOption1" }.Except(without))
-            {
-                host.DeclarePersistent("T_ROB1", name, "0");
-            }
-            foreach (string name in new[] { "stProgramModule", "stInkjetErrorArg1", "stInkjetErrorArg2", "stInkjetErrorArg3", "stInkjetErrorArg4", "stInkjetErrorArg5" }.Except(without))
-            {
-                host.DeclarePersistent("T_ROB1", name, "\"\"");
-            }
-            host.DeclarePersistent("T_ROB1", "bRequestImages", "FALSE");
-            foreach (string name in new[] { "giHeadPowerState", "giPixelPaintPong", "giPrinterState", "diImagesLoaded", "diImageLoadFailed" })
-            {
-                host.DeclareSignal(name);
-            }
-            return host;
         }
 
         public static void StartMonitor()
