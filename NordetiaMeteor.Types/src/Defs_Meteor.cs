@@ -309,7 +309,7 @@ namespace Nordetia.Meteor
         /// <summary>
         /// Readonly, so it can only be filled in when native code marshals the struct back.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MeteorConsts.MAX_FNAME_LEN)]
         public readonly string PreviewFilename;
 
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MeteorConsts.MAX_FNAME_LEN)]

@@ -87,7 +87,7 @@ namespace Nordetia.Meteor
         /// </summary>
         public static eRET PiSendTiffImageCommandHelper(int[] cmd, string filePath, CommandExParams? cmdExParams = null)
         {
-            if (cmd == null || filePath == null || cmd.Length < 7 || cmd[0] != 0x7A5535AA || cmd[1] < 5)
+            if (cmd == null || filePath == null || cmd.Length < 7 || cmd[0] != (int)CtrlCmdIds.PCMD_TIFFIMAGE || cmd[1] < 5)
             {
                 return eRET.PI_ERR_PARAM;
             }
@@ -124,7 +124,7 @@ namespace Nordetia.Meteor
         /// </summary>
         public static eRET PiSendRipImageCommandHelper(int[] cmd, string filePath, string ripConfigName, CommandExParams? cmdExParams = null)
         {
-            if (cmd == null || filePath == null || ripConfigName == null || cmd.Length <= 6 || cmd[0] != 0x7A5535C5)
+            if (cmd == null || filePath == null || ripConfigName == null || cmd.Length <= 6 || cmd[0] != (int)CtrlCmdIds.PCMD_RIPIMAGE)
             {
                 return eRET.PI_ERR_PARAM;
             }
@@ -505,7 +505,7 @@ namespace Nordetia.Meteor
         /// </summary>
         public static unsafe eRET PiGetPccFpgaSetup(Int32 pccNum, out TPccFpgaSetup currentFpgaSetup)
         {
-            if (pccNum >= 255)
+            if (pccNum >= MeteorConsts.MAX_PCCS)
             {
                 currentFpgaSetup = new TPccFpgaSetup();
                 return eRET.PI_ERR_PARAM;

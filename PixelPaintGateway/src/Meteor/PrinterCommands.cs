@@ -14,22 +14,22 @@ namespace PixelPaintGateway.Meteor
         {
             // Element order matters: the code, then the fixed values, then jobId and finally
             // width, which defaults to 0.
-            int[] values = { 2052404641, 4, jobId, 2, 1, width };
+            int[] values = { (int)CtrlCmdIds.PCMD_STARTJOB, 4, jobId, 2, 1, width };
             return PrinterInterfaceCLS.PiSendCommand(values);
         }
         public static eRET ENDJOB()
         {
-            int[] values = { 2052404647, 0 };
+            int[] values = { (int)CtrlCmdIds.PCMD_ENDJOB, 0 };
             return PrinterInterfaceCLS.PiSendCommand(values);
         }
         public static eRET STARTFDOC(int docid)
         {
-            int[] values = { 2052404642, 1, docid};
+            int[] values = { (int)CtrlCmdIds.PCMD_STARTFDOC, 1, docid};
             return PrinterInterfaceCLS.PiSendCommand(values);
         }   
         public static eRET ENDDOC()
         {
-            int[] values = { 2052404646, 0 };
+            int[] values = { (int)CtrlCmdIds.PCMD_ENDDOC, 0 };
             return PrinterInterfaceCLS.PiSendCommand(values);
         }
         internal static eRET IMAGE(IMeteorImageData image, int yTop, int bpp, int plane, int xLeft)
