@@ -134,8 +134,7 @@ namespace PixelPaintGateway.Meteor
        
         public bool SetHeadPower(int state)
         {
-            eRET ret = 0;
-            ret = PrinterInterfaceCLS.PiSetHeadPower(state);
+            eRET ret = PrinterInterfaceCLS.PiSetHeadPower(state);
             return ret == 0;
         }
 

@@ -32,7 +32,6 @@ using System.Printing;
 using static PixelPaintGateway.Meteor.PrinterCommands;
 using Nordetia.Meteor.Extensions;
 using System.Runtime.CompilerServices;
-using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -219,8 +218,7 @@ namespace PixelPaintGateway.StateMachine
                 {
                     // Reading the property creates the MeteorHelper before any state action needs
                     // it.
-                    MeteorHelper meh = MeteorHelper;
-                    meh.PccStateUpdated += MeteorHelper_PccStateUpdated;
+                    MeteorHelper.PccStateUpdated += MeteorHelper_PccStateUpdated;
                     // Configuration has to finish before ActivateAsync, because the Init state's
                     // activation action, which starts the whole chain, is registered inside
                     // ConfigureStateMachine.
@@ -808,8 +806,6 @@ namespace PixelPaintGateway.StateMachine
                 }
 
                 Config cfg = Configuration.Config;
-                string regex = Regex.Replace(cfg.Password, @"[A-Z]", "*");
-
                 // Note that the password can be protected or non-protected in this call.
                 _robApi2Connection = new RobApi2Connection(cfg.Controller, cfg.User, PixelPaintGatewayDataProtection.Unprotect(cfg.Password), cfg.Port);
                 _robApi2Connection.ConnectionChanged += _robApi2Connection_ConnectionChanged;
@@ -885,12 +881,9 @@ namespace PixelPaintGateway.StateMachine
                     // ping. For example, a ping of 17 sets the pong signal to 17.
                     if (arg.Value != null && arg.Value.Length > 0 && arg.Value != "0")
                     {
-                        string pongVal = arg.Value;
                         if(_pong != null)
                         {
-                            bool res;
-                            res = await _pong.SetValue(pongVal);
-                            if (!res)
+                            if (!await _pong.SetValue(arg.Value))
                             {
                                 this.Logger.WriteLine("Failed to set pong group signal!", true);
                             }
@@ -1089,12 +1082,11 @@ namespace PixelPaintGateway.StateMachine
             try
             {
                 string res = await fileInfo.ContentReadAsStringAsync();
-                var job = GetJob(res);
-                return job;
+                return GetJob(res);
             }
             catch (Exception ex)
             {
-                Logger.WriteLine(ex.Message.ToString(), true);
+                Logger.WriteLine(ex.Message, true);
                 Logger.WriteLine("Json Job File Could Have Wrong Format", true);
                 await SetErrorCode(ERR_JOB_FILE_NOT_FOUND, fileInfo.Name);
                 return null;
@@ -1372,8 +1364,7 @@ namespace PixelPaintGateway.StateMachine
                     JObject job = (JObject)o["job"];
                     if (job != null)
                     {
-                        Job jo = JsonConvert.DeserializeObject<Job>(job.ToString());
-                        return jo;
+                        return JsonConvert.DeserializeObject<Job>(job.ToString());
                     }
                 }
             }
@@ -1852,9 +1843,7 @@ namespace PixelPaintGateway.StateMachine
             //
             if (Configuration.Config.EnableHeadPowerOnStartJob)
             {
-                TContinuousPrintStatus ContinuousPrintStatus = new TContinuousPrintStatus();
-
-                Nordetia.Meteor.PrinterInterfaceCLS.PiGetContinuousPrintStatus(out ContinuousPrintStatus);
+                Nordetia.Meteor.PrinterInterfaceCLS.PiGetContinuousPrintStatus(out _);
                 if (!MeteorHelper.PrinterStatus.HeadPowerEnabled)
                 {
                     this.Logger.WriteLine("Setting head power on...", true);
@@ -2008,8 +1997,6 @@ namespace PixelPaintGateway.StateMachine
 
         private async Task ExecuteError()
         {
-            Stateless.Reflection.StateMachineInfo info = Machine.GetInfo();
-
             // Every error restarts from InitConfiguration. That path reconnects to the controller
             // only if the link is down, because RobApi2Connect keeps a connection that reports
             // connected.

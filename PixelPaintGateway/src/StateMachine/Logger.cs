@@ -85,9 +85,8 @@ namespace PixelPaintGateway.StateMachine
                     this.LogChanged(this, new EventArgs());
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message; 
             }
         }
 
