@@ -193,7 +193,7 @@ namespace PixelPaintGateway.StateMachine
         /// </summary>
         MeteorHelper _meteorHelper = null;
 
-        #region PRODUCED FIELDS
+        #region DOCUMENT AND JOB IDS
 
         // Count +1 for every new document.
         private int _docId = 1000;
@@ -325,7 +325,7 @@ namespace PixelPaintGateway.StateMachine
                 .Permit(TriggerEvent.TriggerError, SystemState.Error)
                 .OnEntryAsync(ExecuteWaitForStartUpReady);
 
-            // ExecuteInitRapidSubscribscription: is called by _robApi2Connection_ConnectionChanged
+            // ExecuteInitRapidSubscription: is called by _robApi2Connection_ConnectionChanged
             // which handles connect/disconnect robot
 
 
@@ -569,7 +569,7 @@ namespace PixelPaintGateway.StateMachine
         /// </summary>
         public Job Job { get => _job; set => _job = value; }
 
-        #region PRODUCED FIELDS
+        #region DOCUMENT AND JOB IDS
         /// <summary>
         /// ExecutePutImages passes the current value to STARTFDOC and then increments it, so
         /// consecutive images get consecutive document ids across jobs.
@@ -1016,7 +1016,7 @@ namespace PixelPaintGateway.StateMachine
                 // still bound again.
                 Task.Run(async () =>
                 {
-                    await ExecuteInitRapidSubscribscription();
+                    await ExecuteInitRapidSubscription();
                 });
             }
             else if (e.ConnectionState == RobApi2ConnectionState.Disconnected)
@@ -1460,7 +1460,7 @@ namespace PixelPaintGateway.StateMachine
         /// Called from the ConnectionChanged handler on Connected rather than from a state entry,
         /// so symbol binding follows the connection and not the machine's state.
         /// </summary>
-        private async Task ExecuteInitRapidSubscribscription()
+        private async Task ExecuteInitRapidSubscription()
         {
             await GetVariablesAsync();
             await Machine.FireAsync(TriggerEvent.TriggerInitConnectToPrintEngine);
