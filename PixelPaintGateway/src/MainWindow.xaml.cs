@@ -76,7 +76,7 @@ namespace PixelPaintGateway
                 return _settingsCommand ?? (_settingsCommand =
                     new Command(
                         ExecuteSettingsWindowShowCommand,
-                        CanExecuteSettingsWindowShowCommand)); ;
+                        CanExecuteSettingsWindowShowCommand));
             }
         }
 
@@ -87,7 +87,7 @@ namespace PixelPaintGateway
                 return _aboutCommand ?? (_aboutCommand =
                     new Command(
                         ExecuteAboutWindowShowCommand,
-                        CanExecuteAboutWindowShowCommand)); ;
+                        CanExecuteAboutWindowShowCommand));
             }
         }
 

@@ -10,9 +10,9 @@ namespace PixelPaintGateway.Meteor
     public class AppStatusEventArgs : EventArgs
     {
         public TAppStatus? AppStatus { get; set; }
-        public AppStatusEventArgs(TAppStatus? appsStatus)
+        public AppStatusEventArgs(TAppStatus? appStatus)
         {
-            this.AppStatus = appsStatus;
+            this.AppStatus = appStatus;
         }
     }
 }
